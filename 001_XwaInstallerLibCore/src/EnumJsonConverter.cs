@@ -1,0 +1,27 @@
+using System;
+using Newtonsoft.Json;
+
+namespace XwaInstallerLibCore
+{
+    /// <summary>
+    /// Serializes enums names properly.
+    /// </summary>
+    /// <typeparam name="T"></typeparam>
+    public sealed class EnumJsonConverter<T> : JsonConverter<T> where T : Enum
+    {
+        public override T ReadJson(JsonReader reader, Type objectType, T existingValue, bool hasExistingValue, JsonSerializer serializer)
+        {
+            // Enum.Parse is case-sensitive, so an unknown name throws. A null token value throws
+            // before parsing.
+            var etype = Enum.Parse(objectType, reader.Value.ToString());
+            return (T)etype;
+        }
+
+        public override void WriteJson(JsonWriter writer, T value, JsonSerializer serializer)
+        {
+            // Writes the enum name rather than its number. A flags combination becomes "A, B".
+            var str = value.ToString();
+            writer.WriteValue(str);
+        }
+    }
+}
