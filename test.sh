@@ -11,7 +11,7 @@ fi
 
 dotnet build tests/XwaInstallerLibCore.Tests -nologo -v quiet
 
-packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
+packages=$(dotnet nuget locals global-packages -l | sed -n 's/^global-packages: //p')
 status=0
 output=$(mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
     tests/XwaInstallerLibCore.Tests/bin/Debug/net48/XwaInstallerLibCore.Tests.dll -noshadow -parallel none 2>&1) || status=$?
