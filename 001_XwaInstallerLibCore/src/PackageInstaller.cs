@@ -15,7 +15,7 @@ namespace XwaInstallerLibCore
     {
         private const int ConsoleProgressLength = 50;
 
-        private readonly ConsoleWindow _window;
+        private readonly object _window;
 
         private readonly string _packageNameShort;
 
@@ -23,7 +23,7 @@ namespace XwaInstallerLibCore
 
         private readonly string _backupPath;
 
-        public PackageInstaller(ConsoleWindow window, string packageNameShort, string installPath, bool disableBackup)
+        public PackageInstaller(object window, string packageNameShort, string installPath, bool disableBackup)
         {
             _window = window;
             _packageNameShort = packageNameShort;
@@ -50,7 +50,10 @@ namespace XwaInstallerLibCore
                 // Entries without a name are folders.
                 var entries = archive.Entries.Where(entry => !string.IsNullOrEmpty(entry.Name)).ToList();
 
-                _window?.LogAddProgress(zipName, 0, entries.Count);
+                if (_window != null)
+                {
+                    LogAddProgress(zipName, entries.Count);
+                }
 
                 for (int index = 0; index < entries.Count; index++)
                 {
@@ -81,12 +84,31 @@ namespace XwaInstallerLibCore
                     }
                     else
                     {
-                        _window.LogUpdateLastProgress(zipName, index + 1, entries.Count);
+                        LogUpdateLastProgress(zipName, index + 1, entries.Count);
                     }
                 }
 
-                _window?.LogRemoveLastItem();
+                if (_window != null)
+                {
+                    LogRemoveLastItem();
+                }
             }
+        }
+
+        // The window is held as object so that the command line runs where WPF is missing.
+        private void LogAddProgress(string zipName, int count)
+        {
+            ((ConsoleWindow)_window).LogAddProgress(zipName, 0, count);
+        }
+
+        private void LogUpdateLastProgress(string zipName, int value, int count)
+        {
+            ((ConsoleWindow)_window).LogUpdateLastProgress(zipName, value, count);
+        }
+
+        private void LogRemoveLastItem()
+        {
+            ((ConsoleWindow)_window).LogRemoveLastItem();
         }
 
         /// <summary>

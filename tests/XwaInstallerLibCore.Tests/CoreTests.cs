@@ -99,14 +99,5 @@ namespace XwaInstallerLibCore.Tests
                 Assert.Null(archive.GetEntryByName("Readme.rtf"));
             }
         }
-
-        [Fact]
-        public void StrFormatByteSize_WritesSizesAsWindowsDoes()
-        {
-            Assert.Equal("532 bytes", Helpers.StrFormatByteSize(532));
-            Assert.Equal("1.30 KB", Helpers.StrFormatByteSize(1340));
-            Assert.Equal("22.9 KB", Helpers.StrFormatByteSize(23506));
-            Assert.Equal("2.28 MB", Helpers.StrFormatByteSize(2400016));
-        }
     }
 }

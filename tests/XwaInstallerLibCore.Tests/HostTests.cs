@@ -152,6 +152,26 @@ namespace XwaInstallerLibCore.Tests
         }
 
         [Fact]
+        public void InstallPackages_InstallsTheNamedZips_KeepingTheFirstOriginalInTheBackup()
+        {
+            string game = CreateValidGame();
+            Create("game/Resdata/ship.opt", "original");
+
+            var first = Run("installpackages", game, "ships", "Unknown");
+            File.WriteAllText(Path.Combine(game, "Resdata", "ship.opt"), "changed");
+            var second = Run("installpackages", game, "ships");
+
+            Assert.Equal(0, first.ExitCode);
+            Assert.Equal(0, second.ExitCode);
+            Assert.Equal("ship", File.ReadAllText(Path.Combine(game, "Resdata", "ship.opt")));
+            string backup = Assert.Single(Directory.GetDirectories(Path.Combine(game, "Backup"), "TestMod-*"));
+            Assert.Equal("original", File.ReadAllText(Path.Combine(backup, "Resdata", "ship.opt")));
+            string log = File.ReadAllText(Path.Combine(game, "install.log"));
+            Assert.Contains("Ships - New ships", log);
+            Assert.DoesNotContain("Unknown", log);
+        }
+
+        [Fact]
         public void Extract_CopiesThePackageFolderBesideTheHost_WithoutOverwriting()
         {
             string extractDirectory = Path.Combine(Root, "host", "XwaInstallerHost");
