@@ -5,6 +5,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
@@ -269,7 +270,9 @@ namespace XwaInstallerLibCore
             {
                 using (var mainModule = process.MainModule)
                 {
-                    var arguments = process.StartInfo.Arguments;
+                    // StartInfo of the current process does not hold its command line, so the
+                    // arguments it was started with are quoted back together.
+                    var arguments = string.Join(" ", Environment.GetCommandLineArgs().Skip(1).Select(t => "\"" + t + "\""));
                     return (mainModule.FileName, arguments);
                 }
             }

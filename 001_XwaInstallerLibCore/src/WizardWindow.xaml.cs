@@ -80,13 +80,20 @@ namespace XwaInstallerLibCore
                 MessageBox.Show(ex.ToString(), "XwaInstallerLibCore Config Error - Press Ctrl + C to copy the text");
                 Close();
             }
-            if (componentsPage.PreviousPage == destinationFolderPage)
+            // Only the current-directory shortcut, which links the information page straight to
+            // components, bypasses the destination page; the defaults then load on components.
+            if (componentsPage.PreviousPage != informationPage)
             {
                 destinationFolderPage.Enter += DestinationFolderPage_Enter;
             }
             else
             {
                 componentsPage.Enter += DestinationFolderPage_Enter;
+            }
+            // With SkipReadmePage, InitWizard has already entered components.
+            if (wizard.CurrentPage == componentsPage)
+            {
+                DestinationFolderPage_Enter(componentsPage, e);
             }
         }
 

@@ -68,11 +68,12 @@ namespace XwaInstallerLibCore
         }
 
         /// <summary>
-        /// The game's install folder from the registry, or null.
+        /// The current directory when it is an XWA folder, as the wizard's current-directory shortcut
+        /// checks it, else the game's install folder from the registry, or null.
         /// </summary>
         public static string ReadDestinationFolder()
         {
-            return Registry.GetValue(XwaRegistryKey, XwaRegistryValue, null) as string;
+            return ReadDestinationFolderFromCurrentDirectory() ?? Registry.GetValue(XwaRegistryKey, XwaRegistryValue, null) as string;
         }
 
         public static string ReadDestinationFolderFromCurrentDirectory()
