@@ -28,7 +28,7 @@ namespace XwaInstallerLibCore
         private const string PackageConfigFilePath = "Package.json";
 
 
-        private static readonly Encoding _encoding = System.Text.Encoding.GetEncoding("iso-8859-1");
+        private static readonly Encoding _encoding = Encoding.GetEncoding("iso-8859-1");
 
 
         private bool _isRunning;
@@ -152,18 +152,18 @@ namespace XwaInstallerLibCore
                 var modernWizardVisualBrushStackPanel = (Resources["modernwizardimage"] as VisualBrush).Visual as StackPanel;
                 // Children[0] is the header canvas and Children[1] is the wizard canvas, following
                 // the StackPanel order in the XAML.
-                var image = modernWizardVisualBrushStackPanel.Children[0] as Canvas;
-                if (image != null)
+                var canvasHeaderImage = modernWizardVisualBrushStackPanel.Children[0] as Canvas;
+                if (canvasHeaderImage != null)
                 {
-                    var modernWizardGraphicsImageBrushTop = LoadBitmapImage(ModernHeaderImageFilePath);
-                    image.Width = modernWizardGraphicsImageBrushTop.Width;
-                    image.Height = modernWizardGraphicsImageBrushTop.Height;
-                    var irtop = image.Background as ImageBrush;
-                    if (irtop != null)
+                    var headerImage = LoadBitmapImage(ModernHeaderImageFilePath);
+                    canvasHeaderImage.Width = headerImage.Width;
+                    canvasHeaderImage.Height = headerImage.Height;
+                    var canvasHeaderImageBackgroundBrush = canvasHeaderImage.Background as ImageBrush;
+                    if (canvasHeaderImageBackgroundBrush != null)
                     {
-                        irtop.ImageSource = modernWizardGraphicsImageBrushTop;
-                        irtop.ImageSource.Freeze();
-                        irtop.Freeze();
+                        canvasHeaderImageBackgroundBrush.ImageSource = headerImage;
+                        canvasHeaderImageBackgroundBrush.ImageSource.Freeze();
+                        canvasHeaderImageBackgroundBrush.Freeze();
                     }
                 }
             }
@@ -172,18 +172,18 @@ namespace XwaInstallerLibCore
             {
                 // modern-wizard image
                 var modernWizardVisualBrushStackPanel = (Resources["modernwizardimage"] as VisualBrush).Visual as StackPanel;
-                var image = modernWizardVisualBrushStackPanel.Children[1] as Canvas;
-                if (image != null)
+                var canvasWizardImage = modernWizardVisualBrushStackPanel.Children[1] as Canvas;
+                if (canvasWizardImage != null)
                 {
-                    var modernWizardGraphicsImageBrushRight = LoadBitmapImage(ModernWizardImageFilePath);
-                    image.Width = modernWizardGraphicsImageBrushRight.Width;
-                    image.Height = modernWizardGraphicsImageBrushRight.Height;
-                    var irright = image.Background as ImageBrush;
-                    if (irright != null)
+                    var wizardImage = LoadBitmapImage(ModernWizardImageFilePath);
+                    canvasWizardImage.Width = wizardImage.Width;
+                    canvasWizardImage.Height = wizardImage.Height;
+                    var canvasWizardImageBackgroundBrush = canvasWizardImage.Background as ImageBrush;
+                    if (canvasWizardImageBackgroundBrush != null)
                     {
-                        irright.ImageSource = modernWizardGraphicsImageBrushRight;
-                        irright.ImageSource.Freeze();
-                        irright.Freeze();
+                        canvasWizardImageBackgroundBrush.ImageSource = wizardImage;
+                        canvasWizardImageBackgroundBrush.ImageSource.Freeze();
+                        canvasWizardImageBackgroundBrush.Freeze();
                     }
                 }
             }
