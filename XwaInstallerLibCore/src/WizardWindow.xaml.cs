@@ -645,20 +645,20 @@ namespace XwaInstallerLibCore
 
                         // Replace TextBlock content with StackPanel content.
                         // (This is to allow grouping groupboxes under its togglebutton.)
-                        if ((toggleButton.Content as TextBlock) is TextBlock tb)
+                        if (toggleButton.Content is TextBlock nameTextBlock)
                         {
-                            StackPanel x = new StackPanel();
-                            toggleButton.Content = x;
-                            x.Children.Add(tb);
+                            StackPanel stackPanel = new StackPanel();
+                            toggleButton.Content = stackPanel;
+                            stackPanel.Children.Add(nameTextBlock);
                         }
-                        if (toggleButton.Content is StackPanel tbSP)
+                        if (toggleButton.Content is StackPanel itemStackPanel)
                         {
                             // First, remove the child group (it was added previously to
                             // the parent group header).
                             packageGroupsPanel.Children.Remove(groupBox);
 
                             // Then, add the child group to the togglebutton content.
-                            tbSP.Children.Add(groupBox);
+                            itemStackPanel.Children.Add(groupBox);
                             var margin = groupBox.Margin;
                             // The nested group is pulled left by twice the toggle's font size to
                             // undo the toggle's indent. For example, a 12-point font takes 24 off
@@ -1100,24 +1100,21 @@ namespace XwaInstallerLibCore
             }
             if (ValidateXWingDirectory)
             {
-                bool result = XwaSettings.DoesXWADirectoryReferenceValidXWingDirectory(destinationFolder);
-                if (!result)
+                if (!XwaSettings.DoesXWADirectoryReferenceValidXWingDirectory(destinationFolder))
                 {
                     return;
                 }
             }
             if (ValidateTieFighterDirectory)
             {
-                bool result = XwaSettings.DoesXWADirectoryReferenceValidTieFighterDirectory(destinationFolder);
-                if (!result)
+                if (!XwaSettings.DoesXWADirectoryReferenceValidTieFighterDirectory(destinationFolder))
                 {
                     return;
                 }
             }
             if (ValidateXWingVsTieFighterDirectory)
             {
-                bool result = XwaSettings.DoesXWADirectoryReferenceValidXWingVsTieFighterDirectory(destinationFolder);
-                if (!result)
+                if (!XwaSettings.DoesXWADirectoryReferenceValidXWingVsTieFighterDirectory(destinationFolder))
                 {
                     return;
                 }
@@ -1168,21 +1165,21 @@ namespace XwaInstallerLibCore
                 WizardHelpers.RemovePage(wizard, informationPage);
             }
         }
-        private string GetItemName(ToggleButton b)
+        private string GetItemName(ToggleButton itemBox)
         {
             // The content is either a bare TextBlock or a StackPanel whose first child is the name
             // TextBlock. Any other shape yields an empty name.
-            if ((b.Content as TextBlock) is TextBlock disabledContent)
+            if (itemBox.Content is TextBlock contentTextBlock)
             {
-                return disabledContent.Text;
+                return contentTextBlock.Text;
             }
-            if (b.Content is StackPanel spContent)
+            if (itemBox.Content is StackPanel contentStackPanel)
             {
-                if (spContent.Children.Count >= 1)
+                if (contentStackPanel.Children.Count >= 1)
                 {
-                    if (spContent.Children[0] is TextBlock enabledContent)
+                    if (contentStackPanel.Children[0] is TextBlock nameTextBlock)
                     {
-                        return enabledContent.Text;
+                        return nameTextBlock.Text;
                     }
                 }
             }
@@ -1219,9 +1216,9 @@ namespace XwaInstallerLibCore
                                 // checked, so choices under an unchecked parent are dropped. Each
                                 // result is (item key, name). For example, group "Graphics" with
                                 // item "Ships" gives the name "Graphics - Ships".
-                                if (groupItemBox.Content is StackPanel tbSP)
+                                if (groupItemBox.Content is StackPanel itemStackPanel)
                                 {
-                                    WizardFinishAddItems(items, tbSP);
+                                    WizardFinishAddItems(items, itemStackPanel);
                                 }
                             }
                         }
