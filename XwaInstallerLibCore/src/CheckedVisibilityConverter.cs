@@ -21,8 +21,7 @@ namespace XwaInstallerLibCore
                 return Visibility.Visible;
             }
 
-            var some = values.Take(2).Any(t => t == DependencyProperty.UnsetValue);
-            if (some)
+            if (values.Take(2).Any(t => t == DependencyProperty.UnsetValue))
             {
                 return Visibility.Visible;
             }

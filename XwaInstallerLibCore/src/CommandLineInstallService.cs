@@ -15,7 +15,7 @@ namespace XwaInstallerLibCore
     {
         private const string PackageConfigFilePath = "Package.json";
 
-        private static readonly Encoding _encoding = System.Text.Encoding.GetEncoding("iso-8859-1");
+        private static readonly Encoding _encoding = Encoding.GetEncoding("iso-8859-1");
 
 
         private string _selectedInstallPath;
@@ -106,8 +106,7 @@ namespace XwaInstallerLibCore
             var packageKeys = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             for (var i = 3; i < args.Length; i++)
             {
-                var packageKey = args[i];
-                packageKeys.Add(packageKey);
+                packageKeys.Add(args[i]);
             }
 
             _selectedInstallPath = targetFolder;

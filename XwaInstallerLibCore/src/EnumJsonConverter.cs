@@ -13,15 +13,13 @@ namespace XwaInstallerLibCore
         {
             // Enum.Parse is case-sensitive, so an unknown name throws. A null token value throws
             // before parsing.
-            var etype = Enum.Parse(objectType, reader.Value.ToString());
-            return (T)etype;
+            return (T)Enum.Parse(objectType, reader.Value.ToString());
         }
 
         public override void WriteJson(JsonWriter writer, T value, JsonSerializer serializer)
         {
             // Writes the enum name rather than its number. A flags combination becomes "A, B".
-            var str = value.ToString();
-            writer.WriteValue(str);
+            writer.WriteValue(value.ToString());
         }
     }
 }

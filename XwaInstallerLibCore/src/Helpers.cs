@@ -158,28 +158,25 @@ namespace XwaInstallerLibCore
 
         public static int Search(byte[] src, byte[] pattern)
         {
+            // This is the last start index where the whole pattern still fits. Example: src
+            // {1,2,3,2,3} with pattern {2,3} returns 1; no match returns -1.
+            int maxFirstCharSlot = src.Length - pattern.Length + 1;
+            int j;
+            for (int i = 0; i < maxFirstCharSlot; i++)
             {
-                // This is the last start index where the whole pattern still fits. Example: src
-                // {1,2,3,2,3} with pattern {2,3} returns 1; no match returns -1.
-                int maxFirstCharSlot = src.Length - pattern.Length + 1;
-                int j;
-                for (int i = 0; i < maxFirstCharSlot; i++)
+                if (src[i] != pattern[0])
                 {
-                    if (src[i] != pattern[0])
-                    {
-                        continue;
-                    }
-
-                    for (j = pattern.Length - 1; j >= 1 && src[i + j] == pattern[j]; j--) ;
-                    if (j == 0)
-                    {
-                        return i;
-                    }
+                    continue;
                 }
 
-                return -1;
+                for (j = pattern.Length - 1; j >= 1 && src[i + j] == pattern[j]; j--) ;
+                if (j == 0)
+                {
+                    return i;
+                }
             }
 
+            return -1;
         }
 
         /// <summary>
